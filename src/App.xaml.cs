@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace the_matrix
+{
+    public partial class App : Application
+    {
+    }
+}
