@@ -138,10 +138,9 @@ namespace the_matrix
                     raintexts[i].time_alive++;
                     if (raintexts[i].time_alive > raintexts[i].max_time_alive)
                     {
-                        // Only the first fully faded block of a column is returned to
-                        // removed_chars. The column is then dropped, so any other blocks it held
-                        // are never reused and stay on the canvas at opacity 0 or slightly above.
-                        bool found = false;
+                        // The column is dropped only once all of its blocks have faded to 0;
+                        // then every block it held is returned to removed_chars.
+                        bool visible = false;
                         for (int j = 0; j < raintexts[i].drawingIndices.Count; j++)
                         {
 
@@ -149,15 +148,14 @@ namespace the_matrix
                             // 250 ms ticks, so 150 ticks is about 37.5 s after done_updating. A
                             // block at 0.7 needs 35 ticks (about 9 s) to reach 0.
                             cvsDraw.Children[raintexts[i].drawingIndices[j]].Opacity -= 0.02;
-                            if (cvsDraw.Children[raintexts[i].drawingIndices[j]].Opacity <= 0 && !found)
-                            {
-                                removed_chars.Add(raintexts[i].drawingIndices[j]);
-                                cvsDraw.Children[raintexts[i].drawingIndices[j]].Opacity = 0;
-                                found = true;
-                            }
+                            if (cvsDraw.Children[raintexts[i].drawingIndices[j]].Opacity > 0)
+                                visible = true;
                         }
-                        if (found)
+                        if (!visible)
+                        {
+                            removed_chars.AddRange(raintexts[i].drawingIndices);
                             raintexts.RemoveAt(i);
+                        }
                     }
                 }
             }
