@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using System.Windows.Input;
 using System.Collections.Generic;
-using System.Media;
 
 namespace the_matrix
 {
@@ -33,8 +32,8 @@ namespace the_matrix
         {
             InitializeComponent();
             WindowState = WindowState.Maximized;
-            this.Width = System.Windows.SystemParameters.PrimaryScreenWidth;
-            this.Height = System.Windows.SystemParameters.PrimaryScreenHeight;
+            this.Width = SystemParameters.PrimaryScreenWidth;
+            this.Height = SystemParameters.PrimaryScreenHeight;
 
             this.Opacity = 0;
 
@@ -84,7 +83,7 @@ namespace the_matrix
         /// drawingIndices. A freed index from removed_chars is reused before a new block is added,
         /// so the canvas stops growing once columns begin to recycle.
         /// </summary>
-        int Drawtext(char character, System.Windows.Media.Color clr, double x, double y)
+        int Drawtext(char character, Color clr, double x, double y)
         {
             if (removed_chars.Count > 0)
             {
@@ -104,7 +103,7 @@ namespace the_matrix
             text.Text = "" + character;
             text.Foreground = new SolidColorBrush(clr);
             text.FontSize = 27;
-            text.FontFamily = new System.Windows.Media.FontFamily("MATRIX");
+            text.FontFamily = new FontFamily("MATRIX");
 
 
             Canvas.SetLeft(text, x);
@@ -180,13 +179,13 @@ namespace the_matrix
                         {
                             int txtInd = raintexts[i].drawingIndices[raintexts[i].drawingIndices.Count - 1];
                             TextBlock text = (TextBlock)cvsDraw.Children[txtInd];
-                            text.Foreground = new SolidColorBrush(System.Windows.Media.Colors.Lime);
+                            text.Foreground = new SolidColorBrush(Colors.Lime);
                             text.Opacity = 0.7;
                         }
                         // The first letter lands 32 px below y, because text_length was already
                         // incremented. With font size 27, this spacing leaves a small gap between
                         // letters.
-                        raintexts[i].drawingIndices.Add(Drawtext(chr, System.Windows.Media.Colors.White, raintexts[i].x, raintexts[i].y + (32 * raintexts[i].text_length)));
+                        raintexts[i].drawingIndices.Add(Drawtext(chr, Colors.White, raintexts[i].x, raintexts[i].y + (32 * raintexts[i].text_length)));
 
 
                     }
@@ -212,7 +211,7 @@ namespace the_matrix
                         {
                             int txtInd = raintexts[i].drawingIndices[raintexts[i].drawingIndices.Count - 1];
                             TextBlock text = (TextBlock)cvsDraw.Children[txtInd];
-                            text.Foreground = new SolidColorBrush(System.Windows.Media.Colors.Lime);
+                            text.Foreground = new SolidColorBrush(Colors.Lime);
                         }
                         //Update opacity of all characters
                         for (int j = raintexts[i].drawingIndices.Count - 1; j >= 0; j--)
